@@ -483,8 +483,7 @@ public class Loading : MonoBehaviour
         bool isGUIMaterialInScene = false;
         bool isMapButtonsAtlasInScene = false;
         // A texture named "guimaterial" or "mapbuttonsatlas" is unloaded only when no non-hidden
-        // material still uses it. The scan breaks on the first match, so once "guimaterial" is
-        // found, "mapbuttonsatlas" is treated as unused even if some later material uses it.
+        // material still uses it; every material is scanned for both.
         UnityEngine.Object[] _allObjects = FindObjectsOfTypeIncludingAssets(typeof(UnityEngine.Object));
         foreach (UnityEngine.Object o in _allObjects)
         {
@@ -496,12 +495,10 @@ public class Loading : MonoBehaviour
             if (m != null && m.HasProperty("_MainTex") && m.mainTexture != null && m.mainTexture.name.ToLower() == "guimaterial")
             {
                 isGUIMaterialInScene = true;
-                break;
             }
             if (m != null && m.HasProperty("_MainTex") && m.mainTexture != null && m.mainTexture.name.ToLower() == "mapbuttonsatlas")
             {
                 isMapButtonsAtlasInScene = true;
-                break;
             }
         }
         if (isGUIMaterialInScene == false)
@@ -737,7 +734,7 @@ public class Loading : MonoBehaviour
     /// <summary>
     /// The tap label alpha is a triangle wave with period 2 * fadeTime. With fadeTime 0.5 and
     /// _loadingTime 1.2: di = 2, dt = 0.2, alpha = 0.4 rising; at 1.7 di = 3 and alpha falls to
-    /// 0.4.
+    /// 0.6.
     /// </summary>
     Color CalculateFadeAlpha(float fadeTime)
     {

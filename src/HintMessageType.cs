@@ -1,0 +1,11 @@
+public enum HintMessageType
+{
+    None,
+    Factoid,
+    DeathFromBullet,
+    DeathFromGrenade,
+    DeathFromMine,
+    DeathFromPlane,
+    DeathFromTank,
+    SkippedPlanes
+}

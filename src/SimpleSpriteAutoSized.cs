@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SimpleSpriteAutoSized : MonoBehaviour
+{
+    public float width;
+    public float height;
+}
