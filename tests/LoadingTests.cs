@@ -43,11 +43,11 @@ public class LoadingTests
         Loading.IAmLoadedLevelAndIAmReady();
         RunUntil(() => !Find<SpriteText>(loading, "TapLabel").Hidden, seconds);
     }
-    static void Dismiss(Loading loading, string input = "pointer")
+    static void Dismiss(Loading loading)
     {
         EngineLoop.RunFrame();
         EngineLoop.RunFrame();
-        Host.Tap(loading, input, EVENT.TAP);
+        Host.Tap(loading, "pointer", EVENT.TAP);
         RunUntil(() => !Loading.Exist);
     }
     static List<string> Factoids(Loading loading)
