@@ -51,7 +51,7 @@ public static class Host
         Transform left = Utils.FindTransform(loading.transform, "BackgroundLeft");
         Transform right = Utils.FindTransform(loading.transform, "BackgroundRight");
         UIButton shade = Utils.FindComponent<UIButton>(loading.transform, "Shadow");
-        Material bar = Utils.FindComponent<Renderer>(loading.transform, "ProgressBar").renderer.material;
+        Material bar = Utils.FindComponent<Renderer>(loading.transform, "ProgressBar").material;
         SpriteText tapLabel = Utils.FindComponent<SpriteText>(loading.transform, "TapLabel");
         SpriteText tip = Utils.FindComponent<SpriteText>(loading.transform, "FactoidLabel");
         SpriteText info = Utils.FindComponent<SpriteText>(loading.transform, "InfoLabel");

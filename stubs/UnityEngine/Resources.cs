@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -36,14 +37,16 @@ namespace UnityEngine
             for (int i = 0; i < lines.Length; i++)
             {
                 string line = lines[i].Trim();
+                string item = line.TrimStart('-', ' ');
+                int colon = item.IndexOf(':');
                 if (line.StartsWith("--- "))
                     docs.Add((line.Substring(line.IndexOf('&') + 1), lines[++i].Trim().TrimEnd(':'), new Dictionary<string, string>()));
-                else if (docs.Count > 0 && line.TrimStart('-', ' ').StartsWith("{"))
-                    docs[^1].fields[key] = line.TrimStart('-', ' ');
-                else if (docs.Count > 0 && line.Contains(':'))
+                else if (docs.Count > 0 && item.StartsWith("{"))
+                    docs[^1].fields[key] = item;
+                else if (docs.Count > 0 && colon >= 0)
                 {
-                    key = line.Substring(0, line.IndexOf(':')).TrimStart('-', ' ');
-                    docs[^1].fields[key] = line.Substring(line.IndexOf(':') + 1).Trim();
+                    key = item.Substring(0, colon);
+                    docs[^1].fields[key] = item.Substring(colon + 1).Trim();
                 }
             }
 
@@ -78,7 +81,10 @@ namespace UnityEngine
                         Type script = Script(Flow(fields["m_Script"])["guid"]);
                         obj = go.AddComponent(script, false);
                         foreach (var field in fields.Where(f => !f.Key.StartsWith("m_")))
-                            script.GetField(field.Key).SetValue(obj, Convert.ChangeType(field.Value, script.GetField(field.Key).FieldType, CultureInfo.InvariantCulture));
+                        {
+                            FieldInfo info = script.GetField(field.Key);
+                            info.SetValue(obj, Convert.ChangeType(field.Value, info.FieldType, CultureInfo.InvariantCulture));
+                        }
                         built.Add((Component)obj);
                         break;
                 }
