@@ -761,6 +761,7 @@ public class Loading : MonoBehaviour
         // The list is static, so it is cleared here so that a later screen does not see this
         // screen's gamepad element.
         _controlledElements.Clear();
+        UIManager.instance.RemoveMouseTouchPtrListener(new UIManager.PointerInfoDelegate(OnInput));
 
         gameObject.SetActive(false);
         if (_loadingScreenGameObject != null)

@@ -99,6 +99,7 @@ public class LoadingTests
         Assert.True(post);
         Assert.True(background == null && bar == null && bar.mainTexture == null);
         Assert.Empty(Loading.OnMappingActiveElements());
+        Assert.Null(typeof(UIManager).GetField("_listeners", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIManager.instance));
     }
 
     [Fact]

@@ -35,6 +35,11 @@ public class UIManager : MonoBehaviour
         _listeners += del;
     }
 
+    public void RemoveMouseTouchPtrListener(PointerInfoDelegate del)
+    {
+        _listeners -= del;
+    }
+
     public void DispatchPointer(POINTER_INFO ptr)
     {
         if (_listeners != null)
