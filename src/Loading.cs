@@ -307,7 +307,7 @@ public class Loading : MonoBehaviour
                 osiPrefab.transform.parent = _fotoOffset;
                 // Offsets the seasonal prefab left by half the panel height scaled by the screen
                 // aspect ratio. On a 16:9 screen with height 10 this is about 8.9 units.
-                osiPrefab.transform.localPosition = (Vector3.left * (float)Screen.width / (float)Screen.height) * _backRight.height / 2;
+                osiPrefab.transform.localPosition = (Vector3.left * Screen.width / Screen.height) * _backRight.height / 2;
             }
         }
 
