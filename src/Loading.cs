@@ -484,8 +484,8 @@ public class Loading : MonoBehaviour
         bool isMapButtonsAtlasInScene = false;
         // A texture named "guimaterial" or "mapbuttonsatlas" is unloaded only when no non-hidden
         // material still uses it; every material is scanned for both.
-        UnityEngine.Object[] _allObjects = FindObjectsOfTypeIncludingAssets(typeof(UnityEngine.Object));
-        foreach (UnityEngine.Object o in _allObjects)
+        UnityEngine.Object[] allObjects = FindObjectsOfTypeIncludingAssets(typeof(UnityEngine.Object));
+        foreach (UnityEngine.Object o in allObjects)
         {
             UnityEngine.Material m = o as UnityEngine.Material;
             if (m != null && m.shader != null && m.shader.name.Contains("Hidden/"))
@@ -503,7 +503,7 @@ public class Loading : MonoBehaviour
         }
         if (isGUIMaterialInScene == false)
         {
-            foreach (UnityEngine.Object o in _allObjects)
+            foreach (UnityEngine.Object o in allObjects)
             {
                 Texture2D t = o as Texture2D;
                 if (t != null && t.name.ToLower() == "guimaterial")
@@ -514,7 +514,7 @@ public class Loading : MonoBehaviour
         }
         if (isMapButtonsAtlasInScene == false)
         {
-            foreach (UnityEngine.Object o in _allObjects)
+            foreach (UnityEngine.Object o in allObjects)
             {
                 Texture2D t = o as Texture2D;
                 if (t != null && t.name.ToLower() == "mapbuttonsatlas")
@@ -768,8 +768,8 @@ public class Loading : MonoBehaviour
         {
             Destroy(_loadingScreenGameObject);
         }
-        UnityEngine.Object[] _allObjects = FindObjectsOfTypeIncludingAssets(typeof(UnityEngine.Object));
-        foreach (UnityEngine.Object o in _allObjects)
+        UnityEngine.Object[] allObjects = FindObjectsOfTypeIncludingAssets(typeof(UnityEngine.Object));
+        foreach (UnityEngine.Object o in allObjects)
         {
             UnityEngine.Material m = o as UnityEngine.Material;
             if (m != null && m.shader != null && m.shader.name.Contains("Hidden/"))
